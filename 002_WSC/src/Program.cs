@@ -1,0 +1,26 @@
+namespace WSC
+{
+    using talnenia.Common;
+    using SMCommon;
+    using System.IO;
+    using System.Reflection;
+
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            string nsMessage = SMConstants.AVDisplaySS;
+            if (!CommonUtil.IsAppRunning())
+            {
+                CommonUtil.CloseCurrentMutex();
+
+                // The executable is found beside this launcher's assembly.
+                string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                CommonUtil.ExecuteProcess(Path.Combine(directoryName, TalneniaFolderPaths.SystemMechanicExecutableName), string.Empty, false, 1, true);
+            }
+
+            // Sent whether or not the application was already running; waits up to 5000 ms.
+            MessengerClient.SendMessage(nsMessage, 5000);
+        }
+    }
+}
