@@ -38,7 +38,8 @@ using System.Reflection;
 
 using System.Security.Principal;
 
-using InstallerCommon;
+using talnenia.InstallerCommon;
+using Product = talnenia.InstallerCommon.InstallProduct;
 
 
 

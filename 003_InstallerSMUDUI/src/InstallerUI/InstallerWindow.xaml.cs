@@ -30,7 +30,7 @@ namespace InstallerUI
         bool PlayaNextOfferEnabled;
         string ProductName;
         string ProductVersion;
-        InstallerCommon.Locale Locale;
+        talnenia.InstallerCommon.Locale Locale;
         InstallCallback Execute_Install;
         UpgradeCallback Execute_Upgrade;
         UninstallCallback Execute_Uninstall;
@@ -94,7 +94,7 @@ namespace InstallerUI
         }
 
         #region Control Event Handlers
-        public void ControlEventCallback(object sender, InstallerCommon.ControlEventArgs e)
+        public void ControlEventCallback(object sender, talnenia.InstallerCommon.ControlEventArgs e)
         {
             if (e.DebugLevel >= VerboseLog)
                 Log(e.Text);
@@ -128,7 +128,7 @@ namespace InstallerUI
             }
         }
 
-        public void ControlUninstallEventCallback(object sender, InstallerCommon.ControlEventArgs e)
+        public void ControlUninstallEventCallback(object sender, talnenia.InstallerCommon.ControlEventArgs e)
         {
             if (e.Percent != 0)
             {
@@ -399,7 +399,7 @@ namespace InstallerUI
             catch { };
         }
 
-        public void InitializeLocale(InstallerCommon.Locale _l)
+        public void InitializeLocale(talnenia.InstallerCommon.Locale _l)
         {
             this.Locale = _l;
             Locale.InitializeGridTreeForLocale(this.InstallerWindowDefaultGrid);
