@@ -7,6 +7,7 @@ using System.Timers;
 using System.Windows;
 using talnenia.Common;
 using talnenia.Controller;
+using talnenia.Controller.Entitlement;
 using talnenia.Controller.SQLite;
 using talnenia.Infrastructure;
 using talnenia.Resources;

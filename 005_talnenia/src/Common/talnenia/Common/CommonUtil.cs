@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
+using SMCommon;
 
 namespace talnenia.Common
 {
@@ -66,6 +69,44 @@ namespace talnenia.Common
             {
                 return -1;
             }
+        }
+    
+        [DllImport("shell32.dll")]
+        private static extern int SHQueryUserNotificationState(out int state);
+
+        // QUNS_BUSY, QUNS_RUNNING_D3D_FULL_SCREEN and QUNS_PRESENTATION_MODE.
+        private static readonly int[] FullScreenStates = { 2, 3, 4 };
+
+        /// <summary>
+        /// Asks the Windows shell whether a full-screen program or a presentation is running;
+        /// false where the shell cannot be asked.
+        /// </summary>
+        public static bool IsFullScreen()
+        {
+            try
+            {
+                return SHQueryUserNotificationState(out int state) == 0 && Array.IndexOf(FullScreenStates, state) >= 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Deletes the file, read-only or not; a missing file is no error.</summary>
+        public static void DeleteFile(string path)
+        {
+            if (File.Exists(path))
+            {
+                File.SetAttributes(path, FileAttributes.Normal);
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>Sends the message to the main program over its messenger pipe.</summary>
+        public static void ResponseToPipeRequest(string message)
+        {
+            MessengerClient.SendMessage(message, 5000);
         }
     }
 }
