@@ -17,5 +17,17 @@ namespace talnenia.Resources.Resources
         public static string History_Template_AVDefs_updated => ResourceManager.GetString("History_Template_AVDefs_updated", Culture);
 
         public static string Update => ResourceManager.GetString("Update", Culture);
+
+        public static string AVDefsUpdating => ResourceManager.GetString("AVDefsUpdating", Culture);
+
+        public static string AVDefsUpdatingDetails => ResourceManager.GetString("AVDefsUpdatingDetails", Culture);
+
+        public static string AVDefsUpdateFailed => ResourceManager.GetString("AVDefsUpdateFailed", Culture);
+
+        public static string AVDefsUpdateFailedDetails => ResourceManager.GetString("AVDefsUpdateFailedDetails", Culture);
+
+        public static string Hide => ResourceManager.GetString("Hide", Culture);
+
+        public static string Close => ResourceManager.GetString("Close", Culture);
     }
 }
