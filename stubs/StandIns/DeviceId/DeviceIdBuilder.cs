@@ -13,7 +13,7 @@ namespace DeviceId
 {
     public class DeviceIdBuilder
     {
-        private readonly SortedDictionary<string, Func<string>> components = new SortedDictionary<string, Func<string>>(StringComparer.Ordinal);
+        private readonly Dictionary<string, Func<string>> components = new Dictionary<string, Func<string>>();
         private IDeviceIdFormatter formatter;
 
         private DeviceIdBuilder Add(string name, Func<string> value)
