@@ -57,6 +57,7 @@ namespace InstallerUI
             closeButton1.Click += new RoutedEventHandler(OnClose);
             closeButton2.Click += new RoutedEventHandler(OnClose);
             ConflictCloseButton.Click += new RoutedEventHandler(OnClose);
+            closeButton_Copy.Click += new RoutedEventHandler(OnClose);
         }
 
         private void OnClose(object sender, RoutedEventArgs e)
