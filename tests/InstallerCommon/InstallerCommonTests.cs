@@ -43,6 +43,10 @@ namespace Tests.InstallerCommon
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "abc");
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Hashing.HashOfFile(file, "SHA1"));
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Hashing.HashOfFile(file, "SHA1"));
+            }
             File.Delete(file);
             Assert.Equal("IOException", Hashing.HashOfFile(file));
         }
@@ -122,15 +126,12 @@ namespace Tests.InstallerCommon
         }
 
         [Fact]
-        public void A_listener_that_throws_is_reported_at_debug_level_3()
+        public void A_listener_that_throws_is_reported_at_debug_level_3_once()
         {
             var cleanup = new Cleanup();
             var seen = new BlockingCollection<ControlEventArgs>();
             cleanup.CleanupEvent += (s, e) => seen.Add(e);
-            cleanup.CleanupEvent += (s, e) =>
-            {
-                if (e.DebugLevel != 3) throw new InvalidOperationException("listener failed");
-            };
+            cleanup.CleanupEvent += (s, e) => throw new InvalidOperationException("listener failed");
 
             cleanup.RaiseCleanupEvent("step");
 
@@ -139,6 +140,8 @@ namespace Tests.InstallerCommon
             Assert.Contains("EndAsyncEvent Exception", report.Text);
             Assert.Contains("listener failed", report.Text);
             Assert.Equal(0, report.Percent);
+            // The listener fails on the report too; that failure is not reported again.
+            Assert.False(seen.TryTake(out _, 500));
         }
     }
 

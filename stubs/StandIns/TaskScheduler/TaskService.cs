@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace Microsoft.Win32.TaskScheduler
 {
-    public class TaskService
+    public class TaskService : IDisposable
     {
         public TaskFolder RootFolder { get; }
 
@@ -22,6 +22,11 @@ namespace Microsoft.Win32.TaskScheduler
                 store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "Tasks");
             }
             RootFolder = new TaskFolder(store, "\\");
+        }
+
+        /// <summary>The store holds no connection, so there is nothing to release.</summary>
+        public void Dispose()
+        {
         }
     }
 

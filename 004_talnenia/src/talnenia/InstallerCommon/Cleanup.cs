@@ -36,8 +36,9 @@ namespace talnenia.InstallerCommon
 
                     // BeginInvoke needs a delegate with a single target, so each listener from the
                     // invocation list is started on its own. A listener that throws or blocks then
-                    // neither stops the others nor holds up the caller.
-                    sh.BeginInvoke(this, arg, new AsyncCallback(EndAsyncEvent), null);
+                    // neither stops the others nor holds up the caller. The args go along as the
+                    // state, for EndAsyncEvent.
+                    sh.BeginInvoke(this, arg, new AsyncCallback(EndAsyncEvent), arg);
 
                 }
 
@@ -75,8 +76,10 @@ namespace talnenia.InstallerCommon
             {
 
                 // The failure is reported to every current listener as a new event at debug level
-                // 3.
-                RaiseCleanupEvent(string.Format("EndAsyncEvent Exception: {0}", ex), 0, 3);
+                // 3. A failure on an event of that level is not reported again, so a listener that
+                // throws on every event does not start an endless chain of reports.
+                if (((ControlEventArgs)ar.AsyncState).DebugLevel != 3)
+                    RaiseCleanupEvent(string.Format("EndAsyncEvent Exception: {0}", ex), 0, 3);
 
             }
 
@@ -181,16 +184,15 @@ namespace talnenia.InstallerCommon
 
 				X509Certificate certificate = null;
 
-				// Loading fails for files that are not .NET assemblies. The exception is ignored,
-				// and the SignedBy attribute is simply left out.
+				// Reading the assembly name fails for files that are not .NET assemblies, and
+				// reading the signature fails for unsigned files. The exception is ignored, and the
+				// SignedBy attribute is simply left out. Neither loads the assembly, so no file
+				// stays loaded or locked.
 				try{
 
-                    Assembly a = Assembly.LoadFrom(file.FullName);
+                    AssemblyName.GetAssemblyName(file.FullName);
 
-                    Module m = a.GetModules().First();
-
-					// This returns null for an unsigned module, which also leaves SignedBy out.
-					certificate = m.GetSignerCertificate();
+					certificate = X509Certificate.CreateFromSignedFile(file.FullName);
 
 				}catch{
 
@@ -239,18 +241,17 @@ namespace talnenia.InstallerCommon
 
 					rk = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 
+					// The requested path is read under the current user and under the local machine.
 					// OpenSubKey returns null for a key that does not exist.
 					// WriteKeyRecursivelyToXML writes nothing for null, so missing keys are just
 					// absent from the report.
-					WriteKeyRecursivelyToXML(rk.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Persisted"), x);
+					WriteKeyRecursivelyToXML(rk.OpenSubKey(regPath), x);
 
 					// The 32-bit view of LocalMachine is used because 32-bit installers register
 					// their uninstall entries there.
 					rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-					WriteKeyRecursivelyToXML(rk.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5E8CEF9E-8C14-4DEC-86E8-435E2A9194F2}"), x);
-
-					WriteKeyRecursivelyToXML(rk.OpenSubKey(@"SOFTWARE\Phoenix360"), x);
+					WriteKeyRecursivelyToXML(rk.OpenSubKey(regPath), x);
 					
 					x.WriteEndElement();
 					x.WriteEndDocument();
@@ -364,7 +365,11 @@ namespace talnenia.InstallerCommon
 
 				x.WriteAttributeString("Name", valueName);
 
-				x.WriteAttributeString("Value", basekey.GetValue(valueName).ToString());
+				// Binary data is written as hex bytes and a multi-string as its lines, not as the
+				// name of the array type.
+				object value = basekey.GetValue(valueName);
+
+				x.WriteAttributeString("Value", value is byte[] bytes ? BitConverter.ToString(bytes) : value is string[] lines ? string.Join("\n", lines) : value.ToString());
 
 				x.WriteEndElement();
 
@@ -382,6 +387,10 @@ namespace talnenia.InstallerCommon
 
 					x.WriteEndElement();
 
+			// Every key handed in is opened for this call alone, by the caller or by the loop
+			// above, so its handle is closed once the key is written.
+			basekey.Close();
+
 							}
 
 
@@ -393,7 +402,8 @@ namespace talnenia.InstallerCommon
 			RegistryView[] views = null;
 
 			// A 32-bit system has only one registry view. Asking for both there would read the
-			// same keys twice and report every product twice.
+			// same keys twice and report every product twice. For the same reason the current
+			// user's Software key, which both views share, is read in the first view only.
 			if (Environment.Is64BitOperatingSystem)
 			{
                 views = new RegistryView[]{
@@ -429,6 +439,9 @@ namespace talnenia.InstallerCommon
 
 				{
 
+					if (hive == RegistryHive.CurrentUser && view != views[0])
+						continue;
+
 					RegistryKey baseKey = null;
 
 					RegistryKey regKey = null;
@@ -459,6 +472,8 @@ namespace talnenia.InstallerCommon
 					if (baseKey != null && regKey != null)
 					{
 
+						// The Uninstall key is closed once its entries are read.
+						using (regKey)
 						foreach (string subKeyName in regKey.GetSubKeyNames())
 
 						{

@@ -12,7 +12,7 @@ namespace talnenia.InstallerCommon
         {
             try
             {
-                using (FileStream fs = new FileStream(Filename, FileMode.Open))
+                using (FileStream fs = new FileStream(Filename, FileMode.Open, FileAccess.Read))
                 {
                     using (var bs = new BufferedStream(fs))
                     {

@@ -15,7 +15,7 @@ namespace talnenia.InstallerCommon
         /// </summary>
         public static void DeleteSCUTasks()
         {
-            TaskService ts = new TaskService();
+            using (TaskService ts = new TaskService())
             for (int i = 0; i < ts.RootFolder.Tasks.Count; i++)
             {
                 if (ts.RootFolder.Tasks[i].Name.Contains("talnenia System Checkup"))
@@ -65,15 +65,17 @@ namespace talnenia.InstallerCommon
                 {
                     if (folder.Name == "Phoenix360" || folder.Name == "talnenia")
                     {
-                        // Tasks[0] is read again on each pass, because every delete shrinks the
-                        // collection.
-                        while (folder.Tasks.Count > 0)
+                        // Tasks[skipped] is read again on each pass, because every delete shrinks the
+                        // collection. A task that cannot be deleted is stepped over, so the loop
+                        // ends.
+                        int skipped = 0;
+                        while (folder.Tasks.Count > skipped)
                         {
                             try
                             {
-                                folder.DeleteTask(folder.Tasks[0].Name, true);
+                                folder.DeleteTask(folder.Tasks[skipped].Name, true);
                             }
-                            catch { }
+                            catch { skipped++; }
                         }
                         // Folders are removed only after the foreach finishes, because deleting
                         // one while its collection is being enumerated would invalidate the
@@ -93,6 +95,7 @@ namespace talnenia.InstallerCommon
                 }
                 catch { }
             }
+            ts.Dispose();
         }
     }
 }

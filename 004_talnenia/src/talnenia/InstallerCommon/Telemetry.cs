@@ -211,8 +211,9 @@ namespace talnenia.InstallerCommon
 
             private static void ExecuteNetSocketFix()
             {
-                ExecuteProcess("netsh", "winsock reset", true, 5, ProcessWindowStyle.Hidden);
-                ExecuteProcess("netsh", "int ip reset c:\\resetlog.txt", true, 5, ProcessWindowStyle.Hidden);
+                // ExecuteProcess runs only a program whose file is there, so netsh is named by its path.
+                ExecuteProcess(Path.Combine(Environment.SystemDirectory, "netsh.exe"), "winsock reset", true, 5, ProcessWindowStyle.Hidden);
+                ExecuteProcess(Path.Combine(Environment.SystemDirectory, "netsh.exe"), "int ip reset c:\\resetlog.txt", true, 5, ProcessWindowStyle.Hidden);
             }
 
             // Execute a command
@@ -236,7 +237,7 @@ namespace talnenia.InstallerCommon
                     processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processStartInfo.Verb = "runas";
 
-                    var process = Process.Start(processStartInfo);
+                    using (var process = Process.Start(processStartInfo))
                     if (aWaitForExit)
                     {
                         // 5 minutes gives 300000 ms. If the process is still running after that,
