@@ -101,8 +101,9 @@ namespace Cleanup
                     var e = new ControlEventArgs(DisplayString, PercentDone, DebugLevel, Display);
                     // Handlers run on thread-pool threads and the caller does not wait for them. A
                     // handler that touches WPF elements has to marshal to their dispatcher itself.
-                    // EndAsyncEvent must run EndInvoke to collect each result.
-                    cb.BeginInvoke(this, e, new AsyncCallback(EndAsyncEvent), null);
+                    // EndAsyncEvent must run EndInvoke to collect each result; the args go along
+                    // as the state.
+                    cb.BeginInvoke(this, e, new AsyncCallback(EndAsyncEvent), e);
                 }
 
             }
@@ -134,8 +135,11 @@ namespace Cleanup
             catch (Exception ex)
             {
                 // The handler failure is reported through the same event at debug level 3, so
-                // subscribers see it like any other message.
-                RaiseCleanupEvent(string.Format("EndAsyncEvent Exception: {0}", ex), 0, 3);
+                // subscribers see it like any other message. A failure on an event of that level
+                // is not reported again, so a handler that throws on every event does not start an
+                // endless chain of reports.
+                if (((ControlEventArgs)ar.AsyncState).DebugLevel != 3)
+                    RaiseCleanupEvent(string.Format("EndAsyncEvent Exception: {0}", ex), 0, 3);
             }
         }
 
@@ -226,10 +230,11 @@ namespace Cleanup
                 X509Certificate signedBy = null;
                 try
                 {
-                    // Only a signed managed assembly yields a certificate. Other files throw on
-                    // load and the catch drops the error, so SignedBy is omitted. Assemblies
-                    // loaded here stay loaded in the current AppDomain.
-                    signedBy = Assembly.LoadFrom(allfile.FullName).GetModules().First().GetSignerCertificate();
+                    // Only a signed managed assembly yields a certificate. Other files throw when
+                    // their assembly name or signature is read, and the catch drops the error, so
+                    // SignedBy is omitted. Neither read loads the assembly or keeps the file.
+                    AssemblyName.GetAssemblyName(allfile.FullName);
+                    signedBy = X509Certificate.CreateFromSignedFile(allfile.FullName);
                 }
                 catch { }
 
@@ -250,8 +255,8 @@ namespace Cleanup
         /// <summary>
         /// Writes the key's values first and then recurses into its subkeys. A null key writes
         /// nothing, so paths that do not exist simply drop out of the output. The default value
-        /// appears with an empty Name, and array values are written as their type name, for example
-        /// System.Byte[].
+        /// appears with an empty Name, binary data as hex bytes and a multi-string as its lines.
+        /// Every key handed in is opened for this call alone, so it is closed once written.
         /// </summary>
         private static void WriteKeyRecursivelyToXML(RegistryKey basekey, XmlTextWriter x)
         {
@@ -267,7 +272,8 @@ namespace Cleanup
             {
                 x.WriteStartElement("RegistryValue");
                 x.WriteAttributeString("Name", name);
-                x.WriteAttributeString("Value", basekey.GetValue(name).ToString());
+                var value = basekey.GetValue(name);
+                x.WriteAttributeString("Value", value is byte[] bytes ? BitConverter.ToString(bytes) : value is string[] lines ? string.Join("\n", lines) : value.ToString());
                 x.WriteEndElement();
             }
 
@@ -279,11 +285,12 @@ namespace Cleanup
             }
 
             x.WriteEndElement();
+            basekey.Close();
         }
 
         /// <summary>
-        /// Exports a fixed set of keys in a fixed order: the per-user compatibility assistant list,
-        /// then two machine keys from the 32-bit view. Absent keys are skipped.
+        /// Exports the key at regPath under the current user, then under the machine's 32-bit
+        /// view. An absent key is skipped.
         /// </summary>
         public static string AuditRegistryKey(string regPath)
         {
@@ -304,7 +311,7 @@ namespace Cleanup
                         var registry1 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 
                         WriteKeyRecursivelyToXML(
-                            registry1.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Persisted"),
+                            registry1.OpenSubKey(regPath),
                             x);
 
                         // On a 64-bit OS the 32-bit view reads the redirected WOW6432Node branch,
@@ -312,10 +319,7 @@ namespace Cleanup
                         var registry2 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
                         WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5E8CEF9E-8C14-4DEC-86E8-435E2A9194F2}"),
-                            x);
-                        WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(@"SOFTWARE\Phoenix360"),
+                            registry2.OpenSubKey(regPath),
                             x);
 
                         x.WriteEndElement();
@@ -429,8 +433,8 @@ namespace Cleanup
             RegistryView[] registryViews = null;
 
             // A 32-bit OS has only the 32-bit view. On a 64-bit OS both views are scanned, 32-bit
-            // first. If both views return the same key, its products are added once per view, and
-            // no duplicates are removed.
+            // first, except for the current user's Software key: both views share it, so it is
+            // read in the first view only.
             if (Environment.Is64BitOperatingSystem)
             {
                 registryViews = new RegistryView[]
@@ -451,6 +455,8 @@ namespace Cleanup
             {
                 foreach (var regView in registryViews)
                 {
+                    if (hive == RegistryHive.CurrentUser && regView != registryViews[0])
+                        continue;
 
                     RegistryKey uninstallkey32 = null;
                     RegistryKey registry32 = null;
@@ -471,8 +477,9 @@ namespace Cleanup
 
                         // Each uninstall subkey is matched twice and independently: first by its
                         // DisplayName text, then by its key name. One entry can therefore add two
-                        // products if it matches both.
+                        // products if it matches both. The Uninstall key is closed once they are read.
                         var names = uninstallkey32.GetSubKeyNames();
+                        using (uninstallkey32)
                         foreach (var name in names)
                         {
                             try
