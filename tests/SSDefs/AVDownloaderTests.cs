@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using Microsoft.Win32;
+using talnenia.Controller.SQLite;
 using talnenia.SSDefs;
 using Xunit;
 
@@ -81,6 +82,44 @@ namespace Tests.SSDefs
 
             Assert.Equal(102UL, machine.EngineVersion);
             Assert.Empty(DownloadedDefinitions());
+        }
+
+        [Fact]
+        public void Only_the_files_that_validate_are_applied_and_counted()
+        {
+            machine.InstallEngine(100);
+            machine.Index(102,
+                machine.Definitions("100", "inc_100.dat", 150, "101", corrupt: true),
+                machine.Definitions("101", "inc_101.dat", 102, "Current"),
+                machine.Definitions("Current", "full.dat", 102, ""));
+
+            Assert.True(new AVDownloader().UpdateDefs());
+
+            Assert.Equal(102UL, machine.EngineVersion);
+            using (var db = machine.UserDatabase())
+            using (var query = new SqliteCommand("SELECT Count FROM History", db))
+            {
+                Assert.Equal("1", query.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void UpdateDefs_fails_and_records_nothing_when_no_definitions_can_be_had()
+        {
+            machine.InstallEngine(100);
+            // No index at all.
+            Assert.False(new AVDownloader().UpdateDefs());
+            // An index whose definitions list is missing.
+            machine.Serve("/__svc/avdefs/compact/ssdefs.ini", $"[defs]\nCurVersion=101\nCurDefsFile=http://svc.example{SSDefsFixture.FilesPath}avdefs.ini\n");
+            Assert.False(new AVDownloader().UpdateDefs());
+            // A definitions list whose files all fail validation, the full definitions too.
+            machine.Index(101,
+                machine.Definitions("100", "inc_100.dat", 101, "Current", corrupt: true),
+                machine.Definitions("Current", "full.dat", 101, "", corrupt: true));
+            Assert.False(new AVDownloader().UpdateDefs());
+
+            Assert.Equal(100UL, machine.EngineVersion);
+            Assert.False(File.Exists(UserDBController.DatabasePath));
         }
 
         [Fact]

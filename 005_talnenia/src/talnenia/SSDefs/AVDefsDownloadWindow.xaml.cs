@@ -109,9 +109,9 @@ namespace talnenia.SSDefs
 
                 else if (m_unInstallAVEngine)
                 {
-                    downloader.UnInstallAVEngine();
-                    isSuccess = true;
-                    Logging.Log("AV Engine uninstalled successfully", Category.Warn, Priority.Medium);
+                    isSuccess = downloader.UnInstallAVEngine();
+                    if (isSuccess)
+                        Logging.Log("AV Engine uninstalled successfully", Category.Warn, Priority.Medium);
                 }
             }
             catch (Exception ex)
@@ -131,7 +131,12 @@ namespace talnenia.SSDefs
 
         private void backgroundInstaller_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Dispatcher.Invoke(() => btnClose_Click(null, null));
+            // A shown error page stays until the user closes or hides it; otherwise the app closes now.
+            Dispatcher.Invoke(() =>
+            {
+                if (!IsVisible || UpdateErrorState.Visibility != Visibility.Visible)
+                    btnClose_Click(null, null);
+            });
         }
 
     }

@@ -167,6 +167,8 @@ namespace talnenia.SSDefs
             catch (Exception ex)
             {
                 Telemetry.Active.TrackException(ex);
+                // Nothing was started, so the app would stay with no work and no window
+                Close();
             }
 
 

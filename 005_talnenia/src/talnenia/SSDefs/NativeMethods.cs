@@ -77,6 +77,10 @@ namespace talnenia.SSDefs
                 catch
                 {
                 }
+                finally
+                {
+                    product.Dispose();
+                }
             }
 
             return ret;

@@ -35,8 +35,8 @@ namespace SM.SystemShield
         }
 
         /// <summary>
-        /// Applies the files in their order. A file that is not there (its download failed or did
-        /// not validate) is passed over. The engine is initialized first when Init was not called.
+        /// Applies the files in their order. A file that is not there is passed over. The engine is
+        /// initialized first when Init was not called.
         /// </summary>
         public void UpdateDatFiles(string[] files)
         {
