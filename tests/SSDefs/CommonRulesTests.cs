@@ -83,9 +83,9 @@ namespace Tests.SSDefs
             using (var user = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).CreateSubKey(@"Software\talnenia technologies"))
             {
                 user.SetValue("SSShowProgrsssDuringAVUpdatesIsChecked", 1, RegistryValueKind.DWord);
-                Assert.True(Settings.UserData.SSShowProgrsssDuringAVUpdatesIsChecked);
+                Assert.True(Settings.UserData.SSShowProgressDuringAVUpdatesIsChecked);
                 user.SetValue("SSShowProgrsssDuringAVUpdatesIsChecked", 0, RegistryValueKind.DWord);
-                Assert.False(Settings.UserData.SSShowProgrsssDuringAVUpdatesIsChecked);
+                Assert.False(Settings.UserData.SSShowProgressDuringAVUpdatesIsChecked);
             }
             var when = new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Local);
             Settings.AppData.AVDefsUpdateTime = when;

@@ -50,7 +50,7 @@ namespace talnenia.SSDefs
             InstallingUpdatesState.Visibility = Visibility.Visible;
             UpdateErrorState.Visibility = Visibility.Collapsed;
 
-            if (Settings.UserData.SSShowProgrsssDuringAVUpdatesIsChecked && !m_unInstallAVEngine)
+            if (Settings.UserData.SSShowProgressDuringAVUpdatesIsChecked && !m_unInstallAVEngine)
             {
                 Show();
             }

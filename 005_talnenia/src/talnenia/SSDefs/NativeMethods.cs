@@ -30,19 +30,19 @@ namespace talnenia.SSDefs
         public static uint MsiGetProductInfo(string Product, string Attribute, out String value)
         {
             uint ret = 1;
-            StringBuilder ProductCode = new StringBuilder(1024);  //1024 = length of value
-            int length_ProductCode = ProductCode.Capacity;
+            StringBuilder valueBuffer = new StringBuilder(1024);  //1024 = length of value
+            int valueLength = valueBuffer.Capacity;
             value = null;
 
             try
 
             {
-                ret = MsiGetProductInfoW(Product, Attribute, ProductCode, ref length_ProductCode);
+                ret = MsiGetProductInfoW(Product, Attribute, valueBuffer, ref valueLength);
                 if (ret == 0)
 
                 {
-                    ProductCode.Length = length_ProductCode;
-                    value = ProductCode.ToString();
+                    valueBuffer.Length = valueLength;
+                    value = valueBuffer.ToString();
                     return 0;
                 }
             }
@@ -58,19 +58,19 @@ namespace talnenia.SSDefs
             MsiHandle product;  //package is the .msi file name in the Updater folder
 
             uint ret = 1;
-            StringBuilder ProductCode = new StringBuilder(1024);  //1024 = length of value
-            int length_ProductCode = ProductCode.Capacity;
+            StringBuilder valueBuffer = new StringBuilder(1024);  //1024 = length of value
+            int valueLength = valueBuffer.Capacity;
             value = null;
 
             if (MsiOpenPackageW(Path.Combine(TalneniaFolderPaths.AppDataFolder, "Updater", package), out product) == 0)
             {
                 try  //Access Msi.dll to get package property  
                 {
-                    ret = MsiGetProductPropertyW(product, szProperty, ProductCode, ref length_ProductCode);
+                    ret = MsiGetProductPropertyW(product, szProperty, valueBuffer, ref valueLength);
                     if (ret == 0)
                     {
-                        ProductCode.Length = length_ProductCode;
-                        value = ProductCode.ToString();
+                        valueBuffer.Length = valueLength;
+                        value = valueBuffer.ToString();
                         return 0;
                     }
                 }

@@ -14,7 +14,8 @@ namespace talnenia.Infrastructure
 
         public static class UserData
         {
-            public static bool SSShowProgrsssDuringAVUpdatesIsChecked =>
+            // The registry value keeps the name it is stored under.
+            public static bool SSShowProgressDuringAVUpdatesIsChecked =>
                 Convert.ToInt32(Read(RegistryHive.CurrentUser, "SSShowProgrsssDuringAVUpdatesIsChecked") ?? 0) != 0;
         }
 
