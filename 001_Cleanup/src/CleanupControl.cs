@@ -210,22 +210,22 @@ namespace Cleanup
             {
                 WriteFolderDataRecursivelyToXML(subdir.FullName, x);
             }
-            var allfiles = dir.GetFiles();
+            var files = dir.GetFiles();
 
             // An empty folder closes its element early. The output is the same as falling through,
             // because the file loop would write nothing.
-            if (allfiles.Length == 0)
+            if (files.Length == 0)
             {
                 x.WriteEndElement();
 
                 return;
             }
 
-            foreach (var allfile in allfiles)
+            foreach (var file in files)
             {
                 // ProductVersion is null for files without a version resource. In that case the
                 // Version attribute is left out.
-                var version = FileVersionInfo.GetVersionInfo(allfile.FullName).ProductVersion;
+                var version = FileVersionInfo.GetVersionInfo(file.FullName).ProductVersion;
 
                 X509Certificate signedBy = null;
                 try
@@ -233,15 +233,15 @@ namespace Cleanup
                     // Only a signed managed assembly yields a certificate. Other files throw when
                     // their assembly name or signature is read, and the catch drops the error, so
                     // SignedBy is omitted. Neither read loads the assembly or keeps the file.
-                    AssemblyName.GetAssemblyName(allfile.FullName);
-                    signedBy = X509Certificate.CreateFromSignedFile(allfile.FullName);
+                    AssemblyName.GetAssemblyName(file.FullName);
+                    signedBy = X509Certificate.CreateFromSignedFile(file.FullName);
                 }
                 catch { }
 
                 x.WriteStartElement("FileData");
-                x.WriteAttributeString("Name", allfile.Name);
+                x.WriteAttributeString("Name", file.Name);
                 // Size is the file length in bytes.
-                x.WriteAttributeString("Size", allfile.Length.ToString());
+                x.WriteAttributeString("Size", file.Length.ToString());
                 if (version != null)
                     x.WriteAttributeString("Version", version);
                 if (signedBy != null)
@@ -308,18 +308,18 @@ namespace Cleanup
                         x.WriteStartElement("RegistryData");
 
                         // On a 32-bit OS, asking for the 64-bit view returns the 32-bit view.
-                        var registry1 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                        var currentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 
                         WriteKeyRecursivelyToXML(
-                            registry1.OpenSubKey(regPath),
+                            currentUser.OpenSubKey(regPath),
                             x);
 
                         // On a 64-bit OS the 32-bit view reads the redirected WOW6432Node branch,
                         // so only keys written there are exported.
-                        var registry2 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                        var localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
                         WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(regPath),
+                            localMachine32.OpenSubKey(regPath),
                             x);
 
                         x.WriteEndElement();
@@ -361,41 +361,41 @@ namespace Cleanup
 
                         // HKCR merges the HKLM and HKCU Classes branches, so the same data may
                         // appear again below under its HKLM path.
-                        var registry64 = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
+                        var classesRoot64 = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry64);
 
                         WriteKeyRecursivelyToXML(
-                            registry64.OpenSubKey(@"P360.ABController.ABCOMServer"),
+                            classesRoot64.OpenSubKey(@"P360.ABController.ABCOMServer"),
                             x);
 
-                        var registry32 = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
+                        var classesRoot32 = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
 
                         WriteKeyRecursivelyToXML(
-                            registry32.OpenSubKey(@"CLSID\{1898CAC2-D9D7-4318-9187-AA9CC2721A4C}"),
+                            classesRoot32.OpenSubKey(@"CLSID\{1898CAC2-D9D7-4318-9187-AA9CC2721A4C}"),
                             x);
 
-                        var registry64User = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                        var currentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 
                         WriteKeyRecursivelyToXML(
-                            registry64User.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Persisted"),
+                            currentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Persisted"),
                             x);
 
-                        var registry1 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                        var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
                         WriteKeyRecursivelyToXML(
-                            registry1.OpenSubKey(@"SOFTWARE\Classes\P360.ABController.ABCOMServer"),
+                            localMachine64.OpenSubKey(@"SOFTWARE\Classes\P360.ABController.ABCOMServer"),
                             x);
 
-                        var registry2 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                        var localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
                         WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(@"SOFTWARE\Classes\CLSID\{1898CAC2-D9D7-4318-9187-AA9CC2721A4C}"),
+                            localMachine32.OpenSubKey(@"SOFTWARE\Classes\CLSID\{1898CAC2-D9D7-4318-9187-AA9CC2721A4C}"),
                             x);
 
                         WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5E8CEF9E-8C14-4DEC-86E8-435E2A9194F2}"),
+                            localMachine32.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5E8CEF9E-8C14-4DEC-86E8-435E2A9194F2}"),
                             x);
                         WriteKeyRecursivelyToXML(
-                            registry2.OpenSubKey(@"SOFTWARE\Phoenix360"),
+                            localMachine32.OpenSubKey(@"SOFTWARE\Phoenix360"),
                             x);
 
                         x.WriteEndElement();
@@ -458,56 +458,56 @@ namespace Cleanup
                     if (hive == RegistryHive.CurrentUser && regView != registryViews[0])
                         continue;
 
-                    RegistryKey uninstallkey32 = null;
-                    RegistryKey registry32 = null;
+                    RegistryKey uninstallKey = null;
+                    RegistryKey baseKey = null;
                     // A failure opening the hive or the Uninstall key skips only this hive and
                     // view pair. A missing Uninstall key returns null instead of throwing, and the
                     // null check below handles it.
                     try
                     {
-                        registry32 = RegistryKey.OpenBaseKey(hive, regView);
-                        uninstallkey32 = registry32.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+                        baseKey = RegistryKey.OpenBaseKey(hive, regView);
+                        uninstallKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
                     }
                     catch (Exception)
                     {
                         continue;
                     }
-                    if (registry32 != null && uninstallkey32 != null)
+                    if (baseKey != null && uninstallKey != null)
                     {
 
                         // Each uninstall subkey is matched twice and independently: first by its
                         // DisplayName text, then by its key name. One entry can therefore add two
                         // products if it matches both. The Uninstall key is closed once they are read.
-                        var names = uninstallkey32.GetSubKeyNames();
-                        using (uninstallkey32)
+                        var names = uninstallKey.GetSubKeyNames();
+                        using (uninstallKey)
                         foreach (var name in names)
                         {
                             try
                             {
-                                using (var key = uninstallkey32.OpenSubKey(name))
+                                using (var key = uninstallKey.OpenSubKey(name))
                                 {
                                     // An entry without DisplayName hits continue inside the using
                                     // block, which also skips the key-name checks below. So a
                                     // GUID-named entry with no DisplayName is never recorded.
-                                    var tempname = key.GetValue("DisplayName")?.ToString();
-                                    if (tempname == null)
+                                    var displayName = key.GetValue("DisplayName")?.ToString();
+                                    if (displayName == null)
                                         continue;
                                     // The name checks are case-sensitive substring matches. Only
                                     // the first matching branch in this chain runs for a given
                                     // entry.
-                                    if (tempname.Contains("Norton Utilities"))
+                                    if (displayName.Contains("Norton Utilities"))
                                     {
                                         // Unlike the other name-matched branches, this one uses
                                         // the display name as the product name and does not assign
                                         // DisplayName.
-                                        var product = new Product(tempname);
+                                        var product = new Product(displayName);
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
                                         product.UninstallString = key.GetValue("UninstallString")?.ToString();
                                         product.InstallLocation = key.GetValue("InstallLocation")?.ToString();
 
                                         audit.DetectedProducts.Add(product);
                                     }
-                                    else if (tempname.Contains("System Checkup"))
+                                    else if (displayName.Contains("System Checkup"))
                                     {
                                         // A fixed short name is used here whatever the display
                                         // text is. The full text goes into DisplayName.
@@ -519,9 +519,9 @@ namespace Cleanup
 
                                         audit.DetectedProducts.Add(product);
                                     }
-                                    else if (tempname.Contains("PC Optimizer"))
+                                    else if (displayName.Contains("PC Optimizer"))
                                     {
-                                        var product = new Product(tempname);
+                                        var product = new Product(displayName);
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
                                         product.UninstallString = key.GetValue("UninstallString")?.ToString();
@@ -529,9 +529,9 @@ namespace Cleanup
 
                                         audit.DetectedProducts.Add(product);
                                     }
-                                    else if (tempname.Contains("System Booster"))
+                                    else if (displayName.Contains("System Booster"))
                                     {
-                                        var product = new Product(tempname);
+                                        var product = new Product(displayName);
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
                                         product.UninstallString = key.GetValue("UninstallString")?.ToString();
@@ -539,9 +539,9 @@ namespace Cleanup
 
                                         audit.DetectedProducts.Add(product);
                                     }
-                                    else if (tempname.Contains("Total Cleaner"))
+                                    else if (displayName.Contains("Total Cleaner"))
                                     {
-                                        var product = new Product(tempname);
+                                        var product = new Product(displayName);
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
                                         product.UninstallString = key.GetValue("UninstallString")?.ToString();
@@ -559,7 +559,7 @@ namespace Cleanup
                                     var product = new Product("ActiveCore");
                                     // The key is opened again because the key from the DisplayName
                                     // check was disposed when its using block ended.
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -572,7 +572,7 @@ namespace Cleanup
                                 else if (name.Contains("0E7CDD4F-06C5-4609-9D0A-E056AEA54096"))
                                 {
                                     var product = new Product("ActiveCore5");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -585,7 +585,7 @@ namespace Cleanup
                                 else if (name.Contains("AE251E8F-2A54-49D8-84CC-914D86A0A207"))
                                 {
                                     var product = new Product("P360");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -598,7 +598,7 @@ namespace Cleanup
                                 else if (name.Contains("8F0CD7D1-42F3-4195-95CD-833578D45057"))
                                 {
                                     var product = new Product("MK");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -611,7 +611,7 @@ namespace Cleanup
                                 else if (name.Contains("PrivacyGuardian"))
                                 {
                                     var product = new Product("PG");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -624,7 +624,7 @@ namespace Cleanup
                                 else if (name.Contains("9C67F7FB-5E42-42CF-98FD-2D42514F127B"))
                                 {
                                     var product = new Product("SM10.8");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -637,7 +637,7 @@ namespace Cleanup
                                 else if (name.Contains("55FD1D5A-7AEF-4DA3-8FAF-A71B2A52FFC7"))
                                 {
                                     var product = new Product("SM12");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -650,7 +650,7 @@ namespace Cleanup
                                 else if (name.Contains("1E5E7177-5156-4541-B8D5-B0C7E9064329"))
                                 {
                                     var product = new Product("SM15.5");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -663,7 +663,7 @@ namespace Cleanup
                                 else if (name.Contains("49DCB5CB-235B-4A14-BD8E-1E9FC1B0311C"))
                                 {
                                     var product = new Product("SM16");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -676,7 +676,7 @@ namespace Cleanup
                                 else if (name.Contains("DD0DFA41-5139-45D0-986C-3C1A5C648CAA"))
                                 {
                                     var product = new Product("SM16.5");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -689,7 +689,7 @@ namespace Cleanup
                                 else if (name.Contains("165302AF-6F27-4BA2-A34F-329D4BE595AA"))
                                 {
                                     var product = new Product("SM17Beta");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -702,7 +702,7 @@ namespace Cleanup
                                 else if (name.Contains("BF979795-8FC8-4FB5-AC26-CC753CA140BE"))
                                 {
                                     var product = new Product("SM17.0");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -715,7 +715,7 @@ namespace Cleanup
                                 else if (name.Contains("95129D61-FF52-4FA8-A403-3E31FC5D9696"))
                                 {
                                     var product = new Product("SM17.1-19.0");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
@@ -731,7 +731,7 @@ namespace Cleanup
                                 else if (name.Contains("{D56C7EAB-BEE6-4D51-86CF-419FFC07FF11}_is1"))
                                 {
                                     var product = new Product("SR5");
-                                    using (var key = uninstallkey32.OpenSubKey(name))
+                                    using (var key = uninstallKey.OpenSubKey(name))
                                     {
                                         product.DisplayName = key.GetValue("DisplayName")?.ToString();
                                         product.Version = new ProductVersion(key.GetValue("DisplayVersion")?.ToString());
