@@ -9,7 +9,6 @@ namespace WSC
     {
         public static void Main(string[] args)
         {
-            string nsMessage = SMConstants.AVDisplaySS;
             if (!CommonUtil.IsAppRunning())
             {
                 CommonUtil.CloseCurrentMutex();
@@ -20,7 +19,7 @@ namespace WSC
             }
 
             // Sent whether or not the application was already running; waits up to 5000 ms.
-            MessengerClient.SendMessage(nsMessage, 5000);
+            MessengerClient.SendMessage(SMConstants.AVDisplaySS, 5000);
         }
     }
 }
