@@ -31,8 +31,7 @@ namespace talnenia.InstallerCommon
 
         static string PostToURL(string url, string data, string contentType)
         {
-            string response = CommLayer.PostRequest(url, data, contentType);
-            return response;
+            return CommLayer.PostRequest(url, data, contentType);
         }
 
         /// <summary>
@@ -150,10 +149,9 @@ namespace talnenia.InstallerCommon
 
                 try
                 {
-                    byte[] bytes = null;
                     // The body is sent as ASCII, so any non-ASCII character becomes '?'.
                     // ContentLength must be set before GetRequestStream.
-                    bytes = Encoding.ASCII.GetBytes(data);
+                    byte[] bytes = Encoding.ASCII.GetBytes(data);
 
                     // setup the outgoing request stream
                     request.ContentLength = bytes.Length;
@@ -179,9 +177,9 @@ namespace talnenia.InstallerCommon
 
             private static string RetrieveFromURL(WebRequest request)
             {
-                var response = (WebResponse)null;
-                var stream = (Stream)null;
-                var streamReader = (StreamReader)null;
+                WebResponse response = null;
+                Stream stream = null;
+                StreamReader streamReader = null;
                 var responseString = "";
 
                 try
@@ -341,7 +339,7 @@ namespace talnenia.InstallerCommon
 
             string requestStr = EncryptString(requestObj);
             string contentType = "application/json";
-            string response = PostToURL(url, requestStr, contentType);
+            PostToURL(url, requestStr, contentType);
         }
     }
 }
