@@ -147,16 +147,16 @@ namespace InstallerUI
         #region Screen Initializers
 
 
-        public void InitializeDotNetInstaller(InstallDotNetCallback _idn)
+        public void InitializeDotNetInstaller(InstallDotNetCallback installDotNet)
         {
             ShowScreen(DotNetScreen);
-            DotNetYesButton.Click += new RoutedEventHandler(delegate (object e, RoutedEventArgs t)
+            DotNetYesButton.Click += new RoutedEventHandler(delegate (object sender, RoutedEventArgs args)
             {
-                 _idn();
+                 installDotNet();
                  Close();
             });
 
-            DotNetNoButton.Click += new RoutedEventHandler(delegate (object e, RoutedEventArgs t)
+            DotNetNoButton.Click += new RoutedEventHandler(delegate (object sender, RoutedEventArgs args)
             {
                  Close();
             });
@@ -236,34 +236,34 @@ namespace InstallerUI
             }
         }
 
-        public void InitializeInstallCallback(InstallCallback _c)
+        public void InitializeInstallCallback(InstallCallback callback)
         {
-            Execute_Install = new InstallCallback(_c);
+            Execute_Install = callback;
         }
 
-        public void InitializeUpgradeCallback(UpgradeCallback _c, bool _thisProductInstalled = false)
+        public void InitializeUpgradeCallback(UpgradeCallback callback, bool _thisProductInstalled = false)
         {
 
             this.isUpgrade = true;
             this.thisProductInstalled = _thisProductInstalled;
-            Execute_Upgrade = new UpgradeCallback(_c);
+            Execute_Upgrade = callback;
             this.installButton.Content = Locale.GetString("Update_Now");
             this.agreeText.Text = Locale.GetString("agreeTextUpdateNow");
         }
 
-        public void InitializeUninstallCallback(UninstallCallback _c)
+        public void InitializeUninstallCallback(UninstallCallback callback)
         {
-            Execute_Uninstall = new UninstallCallback(_c);
+            Execute_Uninstall = callback;
         }
 
-        public void InitializeLogCallback(LogCallback _l)
+        public void InitializeLogCallback(LogCallback log)
         {
-            Log = new LogCallback(_l);
+            Log = log;
         }
 
-        public void Initialize_ClosedCallback(ClosedCallback _c)
+        public void Initialize_ClosedCallback(ClosedCallback callback)
         {
-            InstallerWindow_Closed = new ClosedCallback(_c);
+            InstallerWindow_Closed = callback;
             this.Closed += new EventHandler(InstallerWindow_Closed);
         }
 
@@ -279,27 +279,27 @@ namespace InstallerUI
             this.MasterWindow.WindowStyle = WindowStyle.None;
             this.MasterWindow.Visibility = Visibility.Visible;
 
-            this.HeaderGrid.MouseLeftButtonDown += (e, t) =>
+            this.HeaderGrid.MouseLeftButtonDown += (sender, args) =>
             {
                 DragMove();
             };
 
-            this.HeaderGrid1.MouseLeftButtonDown += (e, t) =>
+            this.HeaderGrid1.MouseLeftButtonDown += (sender, args) =>
             {
                 DragMove();
             };
 
-            this.HeaderGrid2.MouseLeftButtonDown += (e, t) =>
+            this.HeaderGrid2.MouseLeftButtonDown += (sender, args) =>
             {
                 DragMove();
             };
 
-            this.HeaderGrid3.MouseLeftButtonDown += (e, t) =>
+            this.HeaderGrid3.MouseLeftButtonDown += (sender, args) =>
             {
                 DragMove();
             };
 
-            this.closeButton.Click += (e, t) =>
+            this.closeButton.Click += (sender, args) =>
             {
                 this.Close();
             };
@@ -322,7 +322,7 @@ namespace InstallerUI
             subtitleText.Text = Locale.GetString("subtitleTextNoPrivacy");
         }
 
-        public void EnableChromeOffer(String OfferXaml, PlayaNextAcceptCallback _a, PlayaNextDeclineCallback _d)
+        public void EnableChromeOffer(String OfferXaml, PlayaNextAcceptCallback accept, PlayaNextDeclineCallback decline)
         {
             try
             {
@@ -352,8 +352,8 @@ namespace InstallerUI
                 GoogleInstallScreen.Children.Add(chromeOfferGrid);
                 GoogleInstallScreen.RegisterName("acceptbutton", acceptChromeButton);
                 GoogleInstallScreen.RegisterName("skipbutton", skipChromeButton);
-                Accept_PlayaNext = new PlayaNextAcceptCallback(_a);
-                Decline_PlayaNext = new PlayaNextDeclineCallback(_d);
+                Accept_PlayaNext = accept;
+                Decline_PlayaNext = decline;
                 PlayaNextOfferEnabled = true;
             }
             catch (Exception e)
@@ -400,9 +400,9 @@ namespace InstallerUI
             catch { };
         }
 
-        public void InitializeLocale(talnenia.InstallerCommon.Locale _l)
+        public void InitializeLocale(talnenia.InstallerCommon.Locale locale)
         {
-            this.Locale = _l;
+            this.Locale = locale;
             Locale.InitializeGridTreeForLocale(this.InstallerWindowDefaultGrid);
         }
         #endregion
