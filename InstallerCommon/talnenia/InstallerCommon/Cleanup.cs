@@ -486,7 +486,6 @@ namespace talnenia.InstallerCommon
 
 
 									string dName = currentKey.GetValue("DisplayName")?.ToString();
-									string smpf = currentKey.GetValue("SMPF")?.ToString();
 									// The continue skips the rest of this entry, including the
 									// subkey-name checks below. An uninstall entry with no
 									// DisplayName is never detected, even if its key name matches
